@@ -126,15 +126,19 @@ namespace BepInEx.Configuration
         private readonly List<ConfigEntryBase> entries = new List<ConfigEntryBase>();
         public string ConfigFilePath { get; }
 
+        /// <summary>The values in the file, bound or not; those not bound yet are kept when the file is saved.</summary>
+        private Dictionary<string, string> fileValues;
+
         public ConfigFile(string path, bool saveOnInit)
         {
             ConfigFilePath = path;
+            fileValues = Read();
         }
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
             var entry = new ConfigEntry<T>(section, key, defaultValue, description);
-            if (Read().TryGetValue(section + "\n" + key, out string text)) entry.SetText(text);
+            if (fileValues.TryGetValue(section + "\n" + key, out string text)) entry.SetText(text);
             entries.Add(entry);
             Save();
             return entry;
@@ -142,9 +146,9 @@ namespace BepInEx.Configuration
 
         public void Reload()
         {
-            var values = Read();
+            fileValues = Read();
             foreach (var e in entries)
-                if (values.TryGetValue(e.Section + "\n" + e.Key, out string text)) e.SetText(text);
+                if (fileValues.TryGetValue(e.Section + "\n" + e.Key, out string text)) e.SetText(text);
         }
 
         public void Save()
@@ -161,6 +165,14 @@ namespace BepInEx.Configuration
                     lines.Add(e.Key + " = " + e.ValueText);
                     lines.Add("");
                 }
+            }
+            var bound = new HashSet<string>(entries.Select(e => e.Section + "\n" + e.Key));
+            foreach (var kv in fileValues.Where(kv => !bound.Contains(kv.Key)))
+            {
+                string[] sectionKey = kv.Key.Split('\n');
+                lines.Add("[" + sectionKey[0] + "]");
+                lines.Add(sectionKey[1] + " = " + kv.Value);
+                lines.Add("");
             }
             Directory.CreateDirectory(Path.GetDirectoryName(ConfigFilePath));
             File.WriteAllLines(ConfigFilePath, lines);
