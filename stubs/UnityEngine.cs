@@ -24,8 +24,6 @@ namespace UnityEngine
             set { objectName = value; }
         }
 
-        public int GetInstanceID() => instanceId;
-
         public static void Destroy(Object obj) => Engine.DestroyObject(obj);
 
         public static void DontDestroyOnLoad(Object target)
@@ -96,7 +94,6 @@ namespace UnityEngine
             transformComponent = rect ? new RectTransform() : new Transform();
             transformComponent.gameObject = this;
             this.components.Add(transformComponent);
-            Engine.RegisterGameObject(this);
             if (components != null)
             {
                 foreach (var type in components)
@@ -232,8 +229,6 @@ namespace UnityEngine
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
-
-        public void StopAllCoroutines() => Engine.StopAllCoroutines(this);
     }
 
     public class Transform : Component
@@ -285,17 +280,6 @@ namespace UnityEngine
         {
             get { return parentTransform; }
             set { SetParent(value, true); }
-        }
-
-        public int childCount => children.Count;
-
-        public Transform GetChild(int index)
-        {
-            if (index < 0 || index >= children.Count)
-            {
-                throw new ArgumentOutOfRangeException(nameof(index), "Transform child out of bounds");
-            }
-            return children[index];
         }
 
         public void SetParent(Transform p, bool worldPositionStays = true)
@@ -504,8 +488,6 @@ namespace UnityEngine
 
         public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
         public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
-        public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
-        public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => a + (b - a) * Mathf.Clamp01(t);
 
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
@@ -559,8 +541,6 @@ namespace UnityEngine
 
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-        public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
 
         // Exact solution of a critically damped spring (angular frequency 2 / smoothTime) over Time.deltaTime.
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
@@ -626,43 +606,6 @@ namespace UnityEngine
             return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
         }
 
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                float m12 = 2f * (y * z - w * x);
-                float m10 = 2f * (x * y + w * z);
-                float m11 = 1f - 2f * (x * x + z * z);
-                float m02 = 2f * (x * z + w * y);
-                float m22 = 1f - 2f * (x * x + y * y);
-                float m00 = 1f - 2f * (y * y + z * z);
-                float m20 = 2f * (x * z - w * y);
-                double ex = Math.Asin(Math.Max(-1f, Math.Min(1f, -m12)));
-                double ey, ez;
-                if (Math.Abs(m12) < 0.99999f)
-                {
-                    ey = Math.Atan2(m02, m22);
-                    ez = Math.Atan2(m10, m11);
-                }
-                else
-                {
-                    ey = Math.Atan2(-m20, m00);
-                    ez = 0.0;
-                }
-                return new Vector3(Wrap(ex), Wrap(ey), Wrap(ez));
-            }
-        }
-
-        static float Wrap(double radians)
-        {
-            double d = radians * 180.0 / Math.PI % 360.0;
-            if (d < 0.0)
-            {
-                d += 360.0;
-            }
-            return d >= 360.0 ? 0f : (float)d;
-        }
-
         public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
             a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
             a.w * b.y - a.x * b.z + a.y * b.w + a.z * b.x,
@@ -707,10 +650,6 @@ namespace UnityEngine
         public static Color white => new Color(1f, 1f, 1f, 1f);
         public static Color black => new Color(0f, 0f, 0f, 1f);
         public static Color clear => new Color(0f, 0f, 0f, 0f);
-        public static Color red => new Color(1f, 0f, 0f, 1f);
-        public static Color green => new Color(0f, 1f, 0f, 1f);
-        public static Color blue => new Color(0f, 0f, 1f, 1f);
-        public static Color yellow => new Color(1f, 0.92f, 0.016f, 1f);
 
         public static bool operator ==(Color x, Color y) => x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a;
         public static bool operator !=(Color x, Color y) => !(x == y);
@@ -748,7 +687,6 @@ namespace UnityEngine
     {
         public const float PI = (float)Math.PI;
         public const float Deg2Rad = PI / 180f;
-        public const float Rad2Deg = 180f / PI;
 
         public static float Min(float a, float b) => a < b ? a : b;
         public static int Min(int a, int b) => a < b ? a : b;
@@ -762,13 +700,7 @@ namespace UnityEngine
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
-        public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
-        public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static int RoundToInt(float f) => (int)Math.Round(f);
-        public static int FloorToInt(float f) => (int)Math.Floor(f);
-
-        public static bool Approximately(float a, float b) =>
-            Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), 1e-37f);
     }
 
     public static class Random
@@ -801,9 +733,7 @@ namespace UnityEngine
         internal static double unscaledTimeValue;
 
         public static float time => (float)timeValue;
-        public static float unscaledTime => (float)unscaledTimeValue;
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
         public static int frameCount { get; internal set; }
     }
 
@@ -843,12 +773,7 @@ namespace UnityEngine
         public float y { get; set; }
         public float width { get; set; }
         public float height { get; set; }
-        public float xMin => x;
-        public float yMin => y;
-        public float xMax => x + width;
-        public float yMax => y + height;
         public Vector2 size => new Vector2(width, height);
-        public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
 
         public override string ToString() =>
             string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
@@ -865,8 +790,6 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public Vector3 size { get; set; }
         public Vector3 extents => size * 0.5f;
-        public Vector3 min => center - extents;
-        public Vector3 max => center + extents;
 
         public override string ToString() => "Center: " + center + ", Extents: " + extents;
     }
@@ -965,25 +888,6 @@ namespace UnityEngine
             return result;
         }
 
-        public Color GetPixel(int x, int y)
-        {
-            if (width == 0 || height == 0)
-            {
-                return Color.clear;
-            }
-            if (wrapMode == TextureWrapMode.Repeat)
-            {
-                x = ((x % width) + width) % width;
-                y = ((y % height) + height) % height;
-            }
-            else
-            {
-                x = Mathf.Clamp(x, 0, width - 1);
-                y = Mathf.Clamp(y, 0, height - 1);
-            }
-            return pixels[y * width + x];
-        }
-
         public void SetPixel(int x, int y, Color color)
         {
             if (x >= 0 && y >= 0 && x < width && y < height)
@@ -1058,7 +962,6 @@ namespace UnityEngine
         }
 
         const double TimeTolerance = 1e-5;
-        static readonly List<GameObject> gameObjects = new List<GameObject>();
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly Dictionary<Type, Lifecycle> lifecycles = new Dictionary<Type, Lifecycle>();
@@ -1068,7 +971,6 @@ namespace UnityEngine
         public static void Step(float deltaTime)
         {
             Time.deltaTime = deltaTime;
-            Time.unscaledDeltaTime = deltaTime;
             Time.timeValue += deltaTime;
             Time.unscaledTimeValue += deltaTime;
             Time.frameCount++;
@@ -1111,28 +1013,6 @@ namespace UnityEngine
         }
 
         public static void PressKey(KeyCode key) => pendingKeys.Add(key);
-
-        public static void Reset()
-        {
-            foreach (var go in gameObjects.ToArray())
-            {
-                if (!go.destroyed)
-                {
-                    DestroyGameObject(go);
-                }
-            }
-            gameObjects.Clear();
-            behaviours.Clear();
-            coroutines.Clear();
-            pendingKeys.Clear();
-            frameKeys.Clear();
-            Time.timeValue = 0;
-            Time.unscaledTimeValue = 0;
-            Time.deltaTime = 0f;
-            Time.unscaledDeltaTime = 0f;
-            Time.frameCount = 0;
-            Random.InitState(0);
-        }
 
         internal static bool IsKeyDown(KeyCode key) => frameKeys.Contains(key);
 
@@ -1218,8 +1098,6 @@ namespace UnityEngine
         }
 
         // ------------------------------------------------ objects and components
-
-        internal static void RegisterGameObject(GameObject go) => gameObjects.Add(go);
 
         internal static Component AddComponent(GameObject go, Type type, bool awake)
         {
@@ -1395,7 +1273,6 @@ namespace UnityEngine
             }
             t.AttachRaw(null);
             t.destroyed = true;
-            gameObjects.RemoveAll(x => ReferenceEquals(x, go));
         }
 
         // ------------------------------------------------ instantiate
