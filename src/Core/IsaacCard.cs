@@ -61,7 +61,8 @@ namespace RepentanceCards.Core
         public override void SetupCard(CardInfo cardInfo, Gun gun, ApplyCardStats cardStats, CharacterStatModifiers statModifiers, Block block)
         {
             ApplyTemplate(gun, statModifiers, block);
-            if (BorrowedEffects != null && BorrowedEffects.Length > 0) VanillaEffects.Borrow(gun, BorrowedEffects, Title);
+            string[] borrowed = BorrowedEffects;
+            if (borrowed != null && borrowed.Length > 0) VanillaEffects.Borrow(gun, borrowed, Title);
             if (Hidden) ModdingUtils.Utils.Cards.instance.AddHiddenCard(cardInfo);
         }
 
