@@ -138,6 +138,16 @@ namespace RepentanceCards.Core
             }
             catch { }
             if (bobby != null) UnityEngine.Object.Destroy(bobby.gameObject);
+            DestroyGuns();
+        }
+
+        private void DestroyGuns()
+        {
+            foreach (var g in new[] { burstGun, flyGun, bobbyGun })
+                if (g != null) UnityEngine.Object.Destroy(g.gameObject);
+            burstGun = null;
+            flyGun = null;
+            bobbyGun = null;
         }
 
         public void MarkDirty()
@@ -223,10 +233,8 @@ namespace RepentanceCards.Core
                 s.bloodyLustStacks = 0;
                 s.belialTimer = 0f;
                 s.dirty = true;
-                // The simulated guns are dropped here and EnsureGuns creates fresh ones.
-                s.burstGun = null;
-                s.flyGun = null;
-                s.bobbyGun = null;
+                // The simulated guns are destroyed here and EnsureGuns creates fresh ones.
+                s.DestroyGuns();
             }
         }
 

@@ -127,6 +127,7 @@ namespace RepentanceCards.Core
                 RedirectStandardError = true,
                 RedirectStandardInput = true
             };
+            bool timedOut = false;
             using (var p = new Process())
             {
                 p.StartInfo = psi;
@@ -141,7 +142,7 @@ namespace RepentanceCards.Core
                 if (!p.WaitForExit(600000))
                 {
                     try { p.Kill(); } catch { }
-                    Message = "ResourceExtractor timed out";
+                    timedOut = true;
                 }
             }
 
@@ -179,7 +180,7 @@ namespace RepentanceCards.Core
             SafeDelete(output);
             SafeDelete(staging);
 
-            Message = string.Format("unpacked {0} item sprites", copied);
+            Message = string.Format("unpacked {0} item sprites", copied) + (timedOut ? " (ResourceExtractor timed out)" : "");
             // One copied file is enough to report success, even after a timeout.
             return copied > 0;
         }
