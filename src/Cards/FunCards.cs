@@ -152,7 +152,7 @@ namespace RepentanceCards.Cards
         /// <summary>
         /// Homing comes only from this borrowed effect key. ApplyTemplate just recolours the shots.
         /// </summary>
-        public override string[] BorrowedEffects => new[] { "homing" };
+        public override string[] BorrowedEffects => new[] { VanillaEffects.Homing };
         public override void ApplyTemplate(Gun gun, CharacterStatModifiers stats, Block block) {
             // Colour channels run from 0 to 1.
             gun.projectileColor = new Color(0.75f, 0.35f, 1f, 1f); // purple
@@ -249,7 +249,7 @@ namespace RepentanceCards.Cards
         public override CardThemeColor.CardThemeColorType Theme => CardThemeColor.CardThemeColorType.PoisonGreen;
         public override int IsaacId => 149;
         public override string FallbackArt => "bottle";
-        public override string[] BorrowedEffects => new[] { "explosive", "poison" };
+        public override string[] BorrowedEffects => new[] { VanillaEffects.Explosive, VanillaEffects.Poison };
         /// <summary>
         /// Explosive and poison come from the borrowed effect keys. ApplyTemplate only adjusts the
         /// base gun.
@@ -350,7 +350,7 @@ namespace RepentanceCards.Cards
         /// There is no ApplyTemplate override, so the poison comes entirely from this borrowed
         /// effect key.
         /// </summary>
-        public override string[] BorrowedEffects => new[] { "poison" };
+        public override string[] BorrowedEffects => new[] { VanillaEffects.Poison };
         public override CardInfoStat[] StatLines => new[] { Up("Poison shots", "Yes") };
     }
 

@@ -328,7 +328,7 @@ namespace RepentanceCards.Core
             DebugLog($"blue flies: {flies} (mine={IsMine}, gun={flyGun != null})");
             if (!IsMine || flyGun == null) return;
             PrepareFrom(flyGun);
-            flyGun.objectsToSpawn = VanillaEffects.Get("homing");
+            flyGun.objectsToSpawn = VanillaEffects.Get(VanillaEffects.Homing);
             flyGun.projectileColor = new Color(0.35f, 0.55f, 1f, 1f);
             flyGun.gravity = 0f;
             // Speed is capped at 1 before scaling, so flies never exceed 0.55.
