@@ -9,7 +9,7 @@ namespace RepentanceCards.Core
     ///   F11 reload the config. Offline only: F5 give the next character card; F6 give the next
     ///   item; F7 fire one shot; F8 force one block; F9 log the current state (cards, health,
     ///   damage); F10 re-run the start-of-battle state refresh.
-    /// Disable via the DebugKeys entry in the BepInEx config.
+    /// Disable via the TestKeys entry in the BepInEx config.
     /// </summary>
     internal static class DebugTools
     {

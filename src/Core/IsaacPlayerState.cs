@@ -210,7 +210,7 @@ namespace RepentanceCards.Core
                 s.belialTimer = 0f;
                 // Brother Bobby waits 1.5 s into each battle before its first shot.
                 s.bobbyCooldown = 1.5f;
-                s.Transformations_Announce();
+                s.AnnounceTransformation();
             }
         }
 
@@ -253,7 +253,7 @@ namespace RepentanceCards.Core
         /// The banner is consumed even when announcements are turned off, so it never appears in a
         /// later round.
         /// </summary>
-        private void Transformations_Announce()
+        private void AnnounceTransformation()
         {
             if (string.IsNullOrEmpty(pendingAnnouncement)) return;
             string text = pendingAnnouncement;
@@ -394,9 +394,9 @@ namespace RepentanceCards.Core
                 m *= 1f + 0.15f * bloodyLustStacks;
 
             float hpFrac = data.maxHealth > 0 ? Mathf.Clamp01(data.health / data.maxHealth) : 1f;
-            int woB = Count("Whore of Babylon");
-            if (woB > 0 && hpFrac <= 0.5f)
-                m *= 1f + 0.5f * woB;
+            int babylon = Count("Whore of Babylon");
+            if (babylon > 0 && hpFrac <= 0.5f)
+                m *= 1f + 0.5f * babylon;
 
             int adrenaline = Count("Adrenaline");
             if (adrenaline > 0)
@@ -440,10 +440,10 @@ namespace RepentanceCards.Core
         private void OnWasDealtDamage(Vector2 damage, bool selfDamage)
         {
             if (selfDamage) return;
-            int bl = Count("Bloody Lust");
+            int bloodyLust = Count("Bloody Lust");
             // Stacks cap at 6 per Bloody Lust copy. With 2 copies the cap is 12 stacks, which
             // gives +180% damage.
-            if (bl > 0) bloodyLustStacks = Mathf.Min(bloodyLustStacks + 1, 6 * bl);
+            if (bloodyLust > 0) bloodyLustStacks = Mathf.Min(bloodyLustStacks + 1, 6 * bloodyLust);
         }
 
         private void OnDealtDamage(Vector2 damage, bool selfDamage)
