@@ -323,8 +323,7 @@ namespace RepentanceCards.Core
         {
             // This sprite is not tracked in entries, so RefreshAll does not update it after
             // extraction.
-            var e = new Entry { IsaacId = isaacId, Fallback = fallback };
-            return Resolve(e);
+            return Resolve(new Entry { IsaacId = isaacId, Fallback = fallback });
         }
 
         /// <summary>

@@ -221,6 +221,7 @@ namespace RepentanceCards.Effects
         private const float Radius = 2.2f;
         private const float TickSeconds = 0.25f;
         private const float DamagePerTick = 5f;
+        private const float RadiusPerStack = 0.25f;
 
         private void Start()
         {
@@ -232,7 +233,7 @@ namespace RepentanceCards.Effects
                 glow.transform.localPosition = Vector3.zero;
                 // Each extra stack widens the radius by 25%: 3 stacks give 2.2 × 1.5 = 3.3 units.
                 // The glow size is fixed when Start runs.
-                float worldR = Radius * (1f + TickSeconds * (stacks - 1));
+                float worldR = Radius * (1f + RadiusPerStack * (stacks - 1));
                 var ls = transform.lossyScale;
                 // Dividing by the parent's world scale makes the glow's world radius equal worldR.
                 float scale = Mathf.Abs(ls.x) > 0.0001f ? worldR / ls.x : worldR;
@@ -258,9 +259,8 @@ namespace RepentanceCards.Effects
             if (!owner.data.view.IsMine && !Photon.Pun.PhotonNetwork.OfflineMode) return;
             if (PlayerManager.instance == null) return;
 
-            float radius = Radius * (1f + TickSeconds * (stacks - 1));
-            var players = PlayerManager.instance.players;
-            foreach (var other in players)
+            float radius = Radius * (1f + RadiusPerStack * (stacks - 1));
+            foreach (var other in PlayerManager.instance.players)
             {
                 if (!EnemyUtil.IsAliveEnemy(owner, other)) continue;
                 var diff = (Vector2)(other.transform.position - transform.position);
